@@ -117,6 +117,8 @@ namespace PushSharp
             push.Events.OnChannelCreated += Events_OnChannelCreated;
             push.Events.OnChannelDestroyed += Events_OnChannelDestroyed;
             push.Events.OnDeviceSubscriptionIdChanged += Events_OnDeviceSubscriptionIdChanged;
+            push.Events.OnChannelException += Events_OnChannelException;
+            push.Events.OnDeviceSubscriptionExpired += Events_OnDeviceSubscriptionExpired;
 
 
 
