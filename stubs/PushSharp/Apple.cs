@@ -106,10 +106,11 @@ namespace PushSharp.Apple
         private void Send(AppleNotification notification)
         {
             var payload = notification.ToString();
+            var payloadBytes = Encoding.UTF8.GetByteCount(payload);
             if (!Regex.IsMatch(notification.DeviceToken ?? "", "^[0-9A-Fa-f]{64}$"))
                 events.RaiseNotificationSendFailure(notification, new ArgumentException("The device token is not 64 hex digits: " + notification.DeviceToken));
-            else if (Encoding.UTF8.GetByteCount(payload) > 256)
-                events.RaiseNotificationSendFailure(notification, new ArgumentException("The payload is over 256 bytes: " + Encoding.UTF8.GetByteCount(payload)));
+            else if (payloadBytes > 256)
+                events.RaiseNotificationSendFailure(notification, new ArgumentException("The payload is over 256 bytes: " + payloadBytes));
             else
             {
                 ApnsStandIn.Receive(settings.Host, settings.Port, notification.DeviceToken, payload);
